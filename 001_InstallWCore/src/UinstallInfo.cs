@@ -116,7 +116,7 @@ namespace InstallWCore
                     DateTime lastModifiedDate_scan = DateTime.Now;
                     foreach (FileInfo file in direcInfo.GetFiles("oem*.inf"))
                     {
-                        string oemInfName = oemPath + file;
+                        string oemInfName = oemPath + file.Name;
                         if (File.Exists(oemInfName))
                         {
                             FileStream fs = new FileStream(oemInfName, FileMode.Open, FileAccess.Read);
@@ -129,11 +129,11 @@ namespace InstallWCore
                             if (strTemp.ToUpper().IndexOf(printSearchName.ToUpper().Replace("64.INF","")) > 0)//32位系统屏蔽64
                             {
                                 //找到是print类型inf
-                                printOemInfName_List.Add(file.ToString());
-                                External.writeLog("getOemInfo-find print(list): " + file.ToString());
+                                printOemInfName_List.Add(file.Name);
+                                External.writeLog("getOemInfo-find print(list): " + file.Name);
                                 if (bPrintFind == false)
                                 {
-                                    printOemInfName = file.ToString();//选出最新的打印机驱动
+                                    printOemInfName = file.Name;//选出最新的打印机驱动
                                     lastModifiedDate_print = file.LastWriteTime;
                                     bPrintFind = true;
                                     External.writeLog("getOemInfo-find print: " + printOemInfName);
@@ -144,7 +144,7 @@ namespace InstallWCore
                                     if (DateTime.Compare(file.LastWriteTime, lastModifiedDate_print) > 0)
                                     {
                                         //比较最后编辑时间
-                                        printOemInfName = file.ToString();//选出最新的打印机驱动
+                                        printOemInfName = file.Name;//选出最新的打印机驱动
                                         lastModifiedDate_print = file.LastWriteTime;
                                         External.writeLog("getOemInfo-find print(update): " + printOemInfName);
                                     }
@@ -155,11 +155,11 @@ namespace InstallWCore
                             if (strTemp.ToUpper().IndexOf(scanSearchName.ToUpper()) > 0)
                             {
                                 //找到是scan类型inf
-                                scanOemInfName_List.Add(file.ToString());
-                                External.writeLog("getOemInfo-find scan(list): " + file.ToString());
+                                scanOemInfName_List.Add(file.Name);
+                                External.writeLog("getOemInfo-find scan(list): " + file.Name);
                                 if (bScanFind == false)
                                 {
-                                    scanOemInfName = file.ToString();
+                                    scanOemInfName = file.Name;
                                     lastModifiedDate_scan = file.LastWriteTime;
                                     bScanFind = true;
                                     External.writeLog("getOemInfo-find scan: " + scanOemInfName);
@@ -168,7 +168,7 @@ namespace InstallWCore
                                 {
                                     if (DateTime.Compare(file.LastWriteTime, lastModifiedDate_scan) > 0)
                                     {
-                                        scanOemInfName = file.ToString();
+                                        scanOemInfName = file.Name;
                                         lastModifiedDate_scan = file.LastWriteTime;
                                         External.writeLog("getOemInfo-find scan(update): " + scanOemInfName);
                                     }
@@ -310,7 +310,7 @@ namespace InstallWCore
                     DirectoryInfo direcInfo = new DirectoryInfo(localPath);
                     foreach (FileInfo file in direcInfo.GetFiles("*.inf"))
                     {
-                        string oemInfName = localPath + file;
+                        string oemInfName = localPath + file.Name;
                         if (File.Exists(oemInfName))
                         {
                             FileStream fs = new FileStream(oemInfName, FileMode.Open, FileAccess.Read);
@@ -321,13 +321,13 @@ namespace InstallWCore
                             // and the 64-suffix removal.
                             if (bPrintFind == false && strTemp.ToUpper().IndexOf(printSearchName.ToUpper().Replace("64.INF", "")) > 0)//32位系统屏蔽64
                             {
-                                printOemInfName = file.ToString();
+                                printOemInfName = file.Name;
                                 bPrintFind = true;
                             }
                             if (bScanFind == false && strTemp.ToUpper().IndexOf(scanSearchName.ToUpper()) > 0)
                             {
                                 //找到是scan类型inf
-                                scanOemInfName = file.ToString();
+                                scanOemInfName = file.Name;
                                 bScanFind = true;
                             }
                             sr.Close();

@@ -236,7 +236,7 @@ namespace InstallWCore
                         // package are replaced, and true is returned only on this path.
                         if (printInf.Contains(".inf"))
                         {
-                            printDriverList.Clear();
+                            printDriverList = ReadKeys(Config.infSectionKey, printInf);
                             scanDeviceList.Clear();
                             if (scanInf.Contains(".inf"))
                             {
@@ -283,23 +283,23 @@ namespace InstallWCore
                 // These two markers let an .inf that sits outside any x32 or x64 folder be taken
                 // at once. Otherwise only the .inf under the folder for this system's bitness is
                 // taken.
-                string x86 = "\\x32";
-                string x64 = "\\x64";
+                string x86 = Path.DirectorySeparatorChar + "x32";
+                string x64 = Path.DirectorySeparatorChar + "x64";
 
-                string bit = "\\x64";
-                if (Is64BitOs) bit = "\\x64";
-                else bit = "\\x32";
+                string bit = x64;
+                if (Is64BitOs) bit = x64;
+                else bit = x86;
 
-                string language = "\\Chinese";
-                string language2 = "\\SimplifiedChinese";
+                string language = Path.DirectorySeparatorChar + "Chinese";
+                string language2 = Path.DirectorySeparatorChar + "SimplifiedChinese";
                 // Only "EN" or "en" selects English folders; any other value, including empty,
                 // searches the Chinese folders.
                 if (lan.Length > 0)
                 {
                     if (lan == "EN" || lan == "en")
                     {
-                        language = "\\English";
-                        language2 = "\\English";
+                        language = Path.DirectorySeparatorChar + "English";
+                        language2 = Path.DirectorySeparatorChar + "English";
                     }
                 }
 
@@ -637,7 +637,29 @@ namespace InstallWCore
 
         public void deleteRegeditValue(string regPathTree, string root)
         {
- 
+            RegistryKey reg = null;
+            try
+            {
+                // The key is deleted with all its subkeys. A root other than "LM" or "CU" leaves
+                // reg null, and a missing key throws; either error is logged.
+                if (root.ToUpper() == "LM")
+                {
+                    reg = Registry.LocalMachine;
+                }
+                else if (root.ToUpper() == "CU")
+                {
+                    reg = Registry.CurrentUser;
+                }
+                reg.DeleteSubKeyTree(regPathTree);
+            }
+            catch (Exception e)
+            {
+                External.writeLog(e.ToString());
+            }
+            finally
+            {
+                if (reg != null) reg.Close();
+            }
         }
 
         public static string getRegeditValue(string regPath, string name, string root)
@@ -864,6 +886,32 @@ namespace InstallWCore
             }
             return list;
         }
+
+        /// <summary>
+        /// Like ReadScanInf, but each entry is the text before the "=", the model's description,
+        /// trimmed.
+        /// </summary>
+        public static List<string> ReadScanInf_BeforeQqualsSign(string SectionName, string iniFilename)
+        {
+            List<string> list = new List<string>();
+            try
+            {
+                string[] lines = File.ReadAllLines(iniFilename, Encoding.Default);
+                int start = Array.FindIndex(lines, l => l.ToUpper().IndexOf("[" + SectionName.ToUpper() + "]") == 0);
+                for (int i = start + 1; start >= 0 && i < lines.Length && lines[i].IndexOf("[") != 0; i++)
+                {
+                    if (lines[i].Length > 10)
+                    {
+                        list.Add(lines[i].Split('=')[0].Trim());
+                    }
+                }
+            }
+            catch (Exception e)
+            {
+                External.writeLog(e.ToString());
+            }
+            return list;
+        }
        
     }
 
@@ -905,6 +953,12 @@ namespace InstallWCore
 
         public void writeMsgFile(string content)
         {  
+            try
+            {
+                // The message file holds only the latest message; the installer's dialog reads it.
+                File.WriteAllText(Config.msgFile, content);
+            }
+            catch (Exception e) { writeLog(e.ToString()); }
         }
 
         /// <summary>
