@@ -1,5 +1,4 @@
 using System.Threading;
-using System.Threading.Tasks;
 using Xunit;
 
 namespace InstallWCore.Tests
@@ -16,13 +15,14 @@ namespace InstallWCore.Tests
         [Fact]
         public void FindConnectedPrintSearchesAgainWhenNoneIsFound()
         {
-            Task late = Task.Run(() =>
+            Thread late = new Thread(() =>
             {
                 Thread.Sleep(1000);
                 Write("usb.txt", "USB003\tZX200\t0\tSN3\n");
             });
+            late.Start();
             Assert.Equal(new[] { "ZX 200,0,USB003," }, Run("find-connected-print"));
-            late.Wait();
+            late.Join();
         }
 
         [Fact]
