@@ -45,11 +45,14 @@ namespace InstallWCore.Tests
             Assert.True(driverInfo.initDriverPackage("Model 100", package, "cn"));
             Assert.EndsWith("SimplifiedChinese" + sep + "x32" + sep + "m100.inf", driverInfo.printInf);
 
-            // An INF outside any x32 or x64 folder is taken on either system.
+            // An INF outside any x32 or x64 folder is taken on either system, and a scan INF
+            // without the first scan section gives the second section's devices.
+            Write("pkg/Scan/S100/x64/s100.inf", "[Models.NTamd64.5]\n\"Model 100 Scan\" = S100, USB\\VID_1234&PID_0100\n");
             Directory.Delete(Path.Combine(package, "Print", "M100", "English", "x32"), true);
             Write("pkg/Print/M100/English/m100.inf", "[Models.NTamd64]\n\"Model 100 Any\" = M100, USBPRINT\\Model100\n");
             Assert.True(driverInfo.initDriverPackage("Model 100", package, "en"));
             Assert.Equal(new[] { "Model 100 Any" }, driverInfo.printDriverList.ToArray());
+            Assert.Equal(new[] { "USB\\VID_1234&PID_0100" }, driverInfo.scanDeviceList.ToArray());
         }
     }
 }

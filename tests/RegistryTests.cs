@@ -10,7 +10,7 @@ namespace InstallWCore.Tests
         public void RegWriteReadDeleteRoundTrip()
         {
             Run("reg-write", testKey + "\\Setup", "Path", "C:\\Drivers", "LM");
-            Run("reg-write", testKey + "\\Setup", "Model", "Model 100", "lm");
+            Run("reg-write", "Software\\InstallWTest\\Setup", "Model", "Model 100", "lm");
             Assert.Equal(new[] { "Model 100" }, Run("reg-read", testKey + "\\Setup", "Model", "LM"));
             Assert.Empty(Run("reg-read", testKey + "\\Setup", "Missing", "LM"));
 

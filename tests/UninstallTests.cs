@@ -59,7 +59,7 @@ namespace InstallWCore.Tests
         {
             Write("win/INF/oem1.inf", printInf);
             Write("local/a.inf", printInf.Replace("Model 100", "Local 100"));
-            Write("local/b.inf", scanInf);
+            Write("local/b.inf", scanInf.Replace("Models.NTx86.5", "Models.NTamd64.5"));
             UinstallInfo info = new UinstallInfo();
             info.getOemInfo();
 
@@ -67,6 +67,7 @@ namespace InstallWCore.Tests
             Assert.Equal("Model 100 PCL", info.printOemInf_DriverName[0]);
             Assert.Equal("b.inf", info.scanOemInfName);
             Assert.Equal(new[] { "USB\\VID_1234&PID_0100" }, info.scanOemInf_DriverName.ToArray());
+            Assert.Equal(new[] { "\"Model 100 Scan\"" }, info.scanOemInf_NickName.ToArray());
         }
 
         [Fact]

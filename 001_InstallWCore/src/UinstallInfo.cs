@@ -354,7 +354,13 @@ namespace InstallWCore
                         if (scanOemInf_DriverName.Count == 0)
                         {
                             //各组软链接信息
-                            scanOemInf_DriverName = DriverInfo.ReadScanInf("Models.NTx86.5", localPath + scanOemInfName);
+                            scanOemInf_DriverName = DriverInfo.ReadScanInf(Config.infScanSectionKey, localPath + scanOemInfName);
+                            scanOemInf_NickName = DriverInfo.ReadScanInf_BeforeQqualsSign(Config.infScanSectionKey, localPath + scanOemInfName);
+                            if (scanOemInf_DriverName.Count == 0 && Config.infScanSectionKey1.Length > 0)
+                            {
+                                scanOemInf_DriverName = DriverInfo.ReadScanInf(Config.infScanSectionKey1, localPath + scanOemInfName);
+                                scanOemInf_NickName = DriverInfo.ReadScanInf_BeforeQqualsSign(Config.infScanSectionKey1, localPath + scanOemInfName);
+                            }
                         }
                     }
                 }

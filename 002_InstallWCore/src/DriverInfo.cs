@@ -1,5 +1,6 @@
 using System; 
 using System.Text; 
+using System.Text.RegularExpressions;
 using System.Collections.Generic; 
 using System.Management; 
 using System.Runtime.InteropServices; 
@@ -241,10 +242,13 @@ namespace InstallWCore
                             if (scanInf.Contains(".inf"))
                             {
                                 // Entries whose hardware id contains NON_PNP go to the network
-                                // scanner list, and all others go to the USB scanner list. Only
-                                // the Models.NTx86.5 section is read, whatever the bitness of the
-                                // system.
-                                List<string> list =  ReadScanInf("Models.NTx86.5", scanInf);
+                                // scanner list, and all others go to the USB scanner list. The
+                                // second scan section is read when the first gives no entries.
+                                List<string> list =  ReadScanInf(Config.infScanSectionKey, scanInf);
+                                if (list.Count == 0 && Config.infScanSectionKey1.Length > 0)
+                                {
+                                    list = ReadScanInf(Config.infScanSectionKey1, scanInf);
+                                }
                                 foreach (var item in list)
                                 {
                                     if (item.ToUpper().Contains("NON_PNP"))
@@ -541,6 +545,7 @@ namespace InstallWCore
                         return true;
                     }
                 }
+                rkdir.Close();
             }
             catch (Exception e)
             {
@@ -580,6 +585,7 @@ namespace InstallWCore
                         return true;
                     }
                 }
+                rkdir.Close();
             }
             catch (Exception e)
             {
@@ -612,15 +618,19 @@ namespace InstallWCore
                     // The path is rebuilt under the SOFTWARE key one level at a time, creating
                     // each missing subkey and reopening it with write access so the final SetValue
                     // can succeed.
-                    pathReg = pathReg.Replace("SOFTWARE\\", "");
+                    pathReg = Regex.Replace(pathReg, @"SOFTWARE\\", "", RegexOptions.IgnoreCase);
                     string[] regPath = pathReg.Split('\\');
                     for (int jj = 0; jj < regPath.Length; jj++)
                     {
-                        if (reg.OpenSubKey(regPath[jj]) == null)
+                        RegistryKey subReg = reg.OpenSubKey(regPath[jj]);
+                        if (subReg == null)
                         {
-                            reg.CreateSubKey(regPath[jj], RegistryKeyPermissionCheck.ReadWriteSubTree);
+                            subReg = reg.CreateSubKey(regPath[jj], RegistryKeyPermissionCheck.ReadWriteSubTree);
                         }
+                        subReg.Close();
+                        RegistryKey parentReg = reg;
                         reg = reg.OpenSubKey(regPath[jj], RegistryKeyPermissionCheck.ReadWriteSubTree);
+                        parentReg.Close();
                     }
                     reg.SetValue(key, value);
                 }
@@ -682,7 +692,10 @@ namespace InstallWCore
                 // A missing key or value throws inside the try and is logged, so callers get ""
                 // back. getLanguage and getLanguagePlus depend on that empty string to apply their
                 // fallbacks.
-                value = pReg.OpenSubKey(regPath).GetValue(name).ToString();
+                using (RegistryKey subReg = pReg.OpenSubKey(regPath))
+                {
+                    value = subReg.GetValue(name).ToString();
+                }
             }
             catch (Exception e)
             {
@@ -703,7 +716,11 @@ namespace InstallWCore
             {
                 // Every subkey under regPath is checked for a "Device Parameters" child. The
                 // PortName of the last match wins, and "" is returned when none matches.
-                string[] subPrintReg = pReg.OpenSubKey(regPath).GetSubKeyNames();
+                string[] subPrintReg;
+                using (RegistryKey printReg = pReg.OpenSubKey(regPath))
+                {
+                    subPrintReg = printReg.GetSubKeyNames();
+                }
                 foreach (string str in subPrintReg)
                 {
                     string regPath2 = "Device Parameters";
@@ -711,7 +728,10 @@ namespace InstallWCore
                     if (isRegeditItemExist(regPath2, subRegPath))
                     {
                         subRegPath = subRegPath + "\\" + regPath2;
-                        value = pReg.OpenSubKey(subRegPath).GetValue("PortName").ToString();
+                        using (RegistryKey portReg = pReg.OpenSubKey(subRegPath))
+                        {
+                            value = portReg.GetValue("PortName").ToString();
+                        }
                     }
                 }
             }
@@ -867,11 +887,11 @@ namespace InstallWCore
                         // this one section are collected.
                         while ((line = sr.ReadLine()) != null && line.ToString().IndexOf("[") != 0)
                         {
-                            // Lines of 10 characters or fewer, such as blank lines and short
-                            // comments, are skipped. For a longer line only the text after its
+                            // Lines of 10 characters or fewer, such as blank lines, and comment
+                            // lines are skipped. For a longer line only the text after its
                             // last comma is kept; for example "Model A = Install, USB\VID_1234"
                             // gives "USB\VID_1234".
-                            if (line.Length > 10)
+                            if (line.Length > 10 && !line.Trim().StartsWith(";"))
                             {
                                 list.Add(line.Remove(0, line.LastIndexOf(',') + 1).Trim());
                             }
@@ -879,6 +899,7 @@ namespace InstallWCore
                         flag = true;
                     }
                 }
+                sr.Close();
             }
             catch (Exception e)
             {
@@ -900,7 +921,7 @@ namespace InstallWCore
                 int start = Array.FindIndex(lines, l => l.ToUpper().IndexOf("[" + SectionName.ToUpper() + "]") == 0);
                 for (int i = start + 1; start >= 0 && i < lines.Length && lines[i].IndexOf("[") != 0; i++)
                 {
-                    if (lines[i].Length > 10)
+                    if (lines[i].Length > 10 && !lines[i].Trim().StartsWith(";"))
                     {
                         list.Add(lines[i].Split('=')[0].Trim());
                     }
@@ -1034,7 +1055,7 @@ namespace InstallWCore
                 FileStream f1 = new FileStream(Config.logFolder + "\\" + DateTime.Now.ToString("yyyy-MM-dd") + ".log", FileMode.Append, FileAccess.Write, FileShare.Read); ;
 
                 //把字符串转成字节数组 
-                byte[] bs = Encoding.UTF8.GetBytes(DateTime.Now.ToString("hh mm ss: ") + content + "\r\n");
+                byte[] bs = Encoding.UTF8.GetBytes(DateTime.Now.ToString("HH mm ss: ") + content + "\r\n");
                 f1.Write(bs, 0, bs.Length);
                 f1.Flush();
                 f1.Close();

@@ -258,7 +258,11 @@ namespace InstallWCore
                     }
                     if (bScanFind && scanOemInf_DriverName.Count == 0)//读取scan驱动型号
                     {
-                        scanOemInf_DriverName = DriverInfo.ReadScanInf("Models.NTx86.5", localPath + scanOemInfName);
+                        scanOemInf_DriverName = DriverInfo.ReadScanInf(Config.infScanSectionKey, localPath + scanOemInfName);
+                        if (scanOemInf_DriverName.Count == 0 && Config.infScanSectionKey1.Length > 0)
+                        {
+                            scanOemInf_DriverName = DriverInfo.ReadScanInf(Config.infScanSectionKey1, localPath + scanOemInfName);
+                        }
                     }
                 }
             }
