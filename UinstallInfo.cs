@@ -25,7 +25,7 @@ namespace InstallWCore
         /// <summary>
         /// The Windows folder, taken as the parent of the System folder.
         /// </summary>
-        public static string winFolder = Path.GetFullPath(Environment.GetFolderPath(Environment.SpecialFolder.System).ToString() + @"\..");
+        public static string winFolder = Path.GetFullPath(Environment.GetFolderPath(Environment.SpecialFolder.System) + @"\..");
         public static string oemPath = winFolder + @"\INF\";//oem INF 路径
         public static string localPath = System.IO.Directory.GetCurrentDirectory() + @"\";//获取程序所在的路径
 
@@ -41,7 +41,7 @@ namespace InstallWCore
         public List<string> scanOemInf_DriverName = new List<string>();//oem scaner INF 软链接节点
         public List<string> scanOemInf_NickName = new List<string>();//oem scaner INF 软链接节点描述
 
-        //1.2 当前系统已安装打印机列表信息
+        //当前系统已安装打印机列表信息
         public List<string> ltCurrentPrint = new List<string>();//当前系统已安装的打印机列表
         public List<string> ltCurrentDriver = new List<string>();//当前系统已安装的打印机驱动列表
 
@@ -80,15 +80,15 @@ namespace InstallWCore
                 ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM Win32_PrintJob");
                 string jobName;
 
-                foreach (ManagementObject printer in searcher.Get())
+                foreach (ManagementObject job in searcher.Get())
                 {
-                    jobName = printer.Properties["Name"].Value.ToString();
+                    jobName = job.Properties["Name"].Value.ToString();
                     if (!string.IsNullOrEmpty(jobName))
                     {
                         string[] jobNames = jobName.Split(',');
                         if (!string.IsNullOrEmpty(jobNames[0]) && jobNames[0] == printerName)
                         {
-                            printer.Delete();
+                            job.Delete();
                         }
                     }
                 }
@@ -99,7 +99,7 @@ namespace InstallWCore
             }
         }
 
-        //INFO 0.获取oemPath下的INF文件夹下的文件信息
+        //获取oemPath下的INF文件夹下的文件信息
 
         public void getOemInfo()
         {
@@ -122,11 +122,11 @@ namespace InstallWCore
                             FileStream fs = new FileStream(oemInfName, FileMode.Open, FileAccess.Read);
                             StreamReader sr = new StreamReader(fs);
                             sr.BaseStream.Seek(0, SeekOrigin.Begin);
-                            string strTemp = sr.ReadToEnd();
+                            string infText = sr.ReadToEnd();
                             // The "64.INF" suffix is removed so one key matches both the 32-bit
                             // and 64-bit setup file, e.g. "ABC64.INF" searches for "ABC". The test
                             // is > 0, so a match at the very first character is not counted.
-                            if (strTemp.ToUpper().IndexOf(printSearchName.ToUpper().Replace("64.INF","")) > 0)//32位系统屏蔽64
+                            if (infText.ToUpper().IndexOf(printSearchName.ToUpper().Replace("64.INF","")) > 0)//32位系统屏蔽64
                             {
                                 //找到是print类型inf
                                 printOemInfName_List.Add(file.Name);
@@ -152,7 +152,7 @@ namespace InstallWCore
                             }
                             // One INF can match both print and scan. Both checks run, so it is
                             // recorded under each.
-                            if (strTemp.ToUpper().IndexOf(scanSearchName.ToUpper()) > 0)
+                            if (infText.ToUpper().IndexOf(scanSearchName.ToUpper()) > 0)
                             {
                                 //找到是scan类型inf
                                 scanOemInfName_List.Add(file.Name);
@@ -218,7 +218,7 @@ namespace InstallWCore
             }
         }
 
-        //INFO 0.2.获取FileRepository下各驱动文件夹的信息
+        //获取FileRepository下各驱动文件夹的信息
         //从而查询出对应的 FileRepository 位置
 
         public void getFileRepositoryInfo()
@@ -241,12 +241,12 @@ namespace InstallWCore
                     {
                         // Here the search names are used as exact file names inside each store
                         // folder, not as text to look for.
-                        string printOemInfName = subDir.FullName + @"\" + Config.printSearchName;
-                        string scanOemInfName = subDir.FullName + @"\" + Config.scanSearchName;
-                        if (File.Exists(printOemInfName))
+                        string printInfPath = subDir.FullName + @"\" + Config.printSearchName;
+                        string scanInfPath = subDir.FullName + @"\" + Config.scanSearchName;
+                        if (File.Exists(printInfPath))
                         {
                             //打印机驱动特征文件       
-                            FileInfo fi = new FileInfo(printOemInfName);
+                            FileInfo fi = new FileInfo(printInfPath);
                             if (bPrintFind == false)
                             {
                                 printFileRepositoryInfName = subDir.Name;
@@ -265,9 +265,9 @@ namespace InstallWCore
                                 }
                             }
                         }
-                        else if (File.Exists(scanOemInfName))
+                        else if (File.Exists(scanInfPath))
                         {
-                            FileInfo fi = new FileInfo(scanOemInfName);
+                            FileInfo fi = new FileInfo(scanInfPath);
                             if (bScanFind == false)
                             {
                                 scanFileRepositoryInfName = subDir.Name;
@@ -310,21 +310,21 @@ namespace InstallWCore
                     DirectoryInfo direcInfo = new DirectoryInfo(localPath);
                     foreach (FileInfo file in direcInfo.GetFiles("*.inf"))
                     {
-                        string oemInfName = localPath + file.Name;
-                        if (File.Exists(oemInfName))
+                        string localInfName = localPath + file.Name;
+                        if (File.Exists(localInfName))
                         {
-                            FileStream fs = new FileStream(oemInfName, FileMode.Open, FileAccess.Read);
+                            FileStream fs = new FileStream(localInfName, FileMode.Open, FileAccess.Read);
                             StreamReader sr = new StreamReader(fs);
                             sr.BaseStream.Seek(0, SeekOrigin.Begin);
-                            string strTemp = sr.ReadToEnd();
+                            string infText = sr.ReadToEnd();
                             // Uses the same matching rule as getOemInfo, including the > 0 test
                             // and the 64-suffix removal.
-                            if (bPrintFind == false && strTemp.ToUpper().IndexOf(printSearchName.ToUpper().Replace("64.INF", "")) > 0)//32位系统屏蔽64
+                            if (bPrintFind == false && infText.ToUpper().IndexOf(printSearchName.ToUpper().Replace("64.INF", "")) > 0)//32位系统屏蔽64
                             {
                                 printOemInfName = file.Name;
                                 bPrintFind = true;
                             }
-                            if (bScanFind == false && strTemp.ToUpper().IndexOf(scanSearchName.ToUpper()) > 0)
+                            if (bScanFind == false && infText.ToUpper().IndexOf(scanSearchName.ToUpper()) > 0)
                             {
                                 //找到是scan类型inf
                                 scanOemInfName = file.Name;
@@ -424,8 +424,6 @@ namespace InstallWCore
             if (printDriverList.Count > 0)
             {
                 GetPrintList();
-                // The local copy refers to the same list that GetPrintList just refilled.
-                List<string> ltCurrentDriver = this.ltCurrentDriver;
                 if (ltCurrentDriver.Count > 0)
                 {
                     foreach (string p in ltCurrentDriver)
