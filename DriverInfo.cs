@@ -129,7 +129,7 @@ namespace InstallWCore
             PowerOff = 0xF2//242
         }
 
-        public static string winFolder = Path.GetFullPath(System.Environment.GetFolderPath(System.Environment.SpecialFolder.System).ToString() + "\\..");
+        public static string winFolder = Path.GetFullPath(System.Environment.GetFolderPath(System.Environment.SpecialFolder.System) + "\\..");
         private string typeRegKey = "";
         private string langRegKey = Config.langRegKey; 
         public string printInf = ""; 
@@ -141,7 +141,7 @@ namespace InstallWCore
         public List<string> printUsbPortList = new List<string>();
         public List<string> scanDeviceList = new List<string>();
         public List<string> scanDeviceList_Net = new List<string>();
-        public string wow64 = System.Environment.GetFolderPath(System.Environment.SpecialFolder.System).ToString();
+        public string wow64 = System.Environment.GetFolderPath(System.Environment.SpecialFolder.System);
         public Boolean Is64BitOs = false;
         public Boolean bWindowsXP = false;
         private string printRegKey = "SYSTEM\\ControlSet01\\Enum\\USBPRINT\\";
@@ -372,13 +372,11 @@ namespace InstallWCore
         public void getConnectPrintUSB(Boolean isOutput)
         { 
             int size = 256; 
-            StringBuilder sbGetName = new StringBuilder(size);
             StringBuilder sbSN = new StringBuilder(size);
-            StringBuilder sbUSBPort = new StringBuilder(size); 
             StringBuilder deviceid = new StringBuilder(size); 
  
             byte errors = 0;
-            byte status = 0xF1;
+            byte status = (byte)EnumStatus.Offline;
             byte extStatus = 0;
             string usb = "";
             ltConnectDevices.Clear();
@@ -388,29 +386,28 @@ namespace InstallWCore
                 // 7 becomes "USB007" and 42 becomes "USB042".
                 for (int i = 1; i <= 300; i++)
                 {
-                    string model = "USB";
-                    if (i < 10)  model += "00" + i.ToString();
-                    else if (i < 100) model += "0" + i.ToString(); 
-                    else model += i.ToString();
+                    string port = "USB";
+                    if (i < 10)  port += "00" + i.ToString();
+                    else if (i < 100) port += "0" + i.ToString(); 
+                    else port += i.ToString();
 
                     deviceid.Remove(0, deviceid.Length);//清空
-                    if (dll.GetPrintNameByViaUSB(model, deviceid))
+                    if (dll.GetPrintNameByViaUSB(port, deviceid))
                     {
                         if (!string.IsNullOrEmpty(deviceid.ToString()))
                         {
                             if (deviceid.ToString().ToUpper().IndexOf(Config.driverManufactor1) >= 0 || deviceid.ToString().ToUpper().IndexOf(Config.driverManufactor2) >= 0 || deviceid.ToString().ToUpper().IndexOf(Config.driverManufactor3) >= 0)
                             {
-                                if (dll.GetPrinterStatusViaUSB(model, ref status, ref errors, ref extStatus))
+                                if (dll.GetPrinterStatusViaUSB(port, ref status, ref errors, ref extStatus))
                                 {
-                                    // Status 0xF1 is EnumStatus.Offline. Offline devices and
-                                    // devices whose serial read returns nothing are not reported.
-                                    if (status != 0xF1)
+                                    // Offline devices and devices whose serial read returns
+                                    // nothing are not reported.
+                                    if (status != (byte)EnumStatus.Offline)
                                     {
-                                        sbGetName.Remove(0, sbGetName.Length);//清空
-                                        sbSN.Remove(0, sbSN.Length);
-                                        if (dll.GetSNInfo(model, sbGetName) == 0 && sbGetName.Length != 0)
+                                        sbSN.Remove(0, sbSN.Length);//清空
+                                        if (dll.GetSNInfo(port, sbSN) == 0 && sbSN.Length != 0)
                                         {
-                                            usb = model;
+                                            usb = port;
                                             string name = deviceid.ToString();
 
                                             //必须要有空格，才能区分打印驱动
@@ -420,7 +417,7 @@ namespace InstallWCore
 
                                             // Each entry has the form "name,0,PORT,SERIAL"; for
                                             // example "ZX 100,0,USB003,ABC123".
-                                            string detail = name + ",0," + usb.ToString().ToUpper() + "," + sbGetName.ToString().ToUpper();
+                                            string detail = name + ",0," + usb.ToUpper() + "," + sbSN.ToString().ToUpper();
 
                                             ltConnectDevices.Add(detail);
                                             if (isOutput)
@@ -452,38 +449,38 @@ namespace InstallWCore
                 strGetConnectedPrintNam = Core.callInstall("find-connected-print", "", "", "", "", "");
                 External.writeLog("callBackPrint(search)");
 
-                List<string> list1 = Config.analysFindPrintCallbackString(strGetConnectedPrintNam, true);
-                List<string> list2 = Config.analysFindPortCallbackString(strGetConnectedPrintNam);
+                List<string> printNames = Config.analysFindPrintCallbackString(strGetConnectedPrintNam, true);
+                List<string> printPorts = Config.analysFindPortCallbackString(strGetConnectedPrintNam);
                 ltConnectDevices.Clear();
 
                 // If the first search finds no printer, the search is run once more after a
                 // 3-second wait. The second parse passes false instead of true.
-                if (list1.Count == 0)
+                if (printNames.Count == 0)
                 {
                     Thread.Sleep(3000);
                     strGetConnectedPrintNam = "";
-                    list1.Clear();
-                    list2.Clear(); 
+                    printNames.Clear();
+                    printPorts.Clear(); 
 
                     strGetConnectedPrintNam = Core.callInstall("find-connected-print", "", "", "", "", "");
                     External.writeLog("callBackPrint(search again): " + strGetConnectedPrintNam); 
 
-                    list1 = Config.analysFindPrintCallbackString(strGetConnectedPrintNam, false);
-                    list2 = Config.analysFindPortCallbackString(strGetConnectedPrintNam);
+                    printNames = Config.analysFindPrintCallbackString(strGetConnectedPrintNam, false);
+                    printPorts = Config.analysFindPortCallbackString(strGetConnectedPrintNam);
                 }
 
-                for (int i = 0; i < list1.Count; i++)
+                for (int i = 0; i < printNames.Count; i++)
                 {
-                    // list2 is indexed in step with list1, so it must hold at least as many
-                    // entries as list1; a shorter list throws, and the error is logged.
-                    if (!string.IsNullOrEmpty(list2[i]))
+                    // printPorts is indexed in step with printNames, so it must hold at least as
+                    // many entries; a shorter list throws, and the error is logged.
+                    if (!string.IsNullOrEmpty(printPorts[i]))
                     {
                         //必须要有空格，才能区分打印驱动
-                        if (list1[i].Contains("Evritra") && !list1[i].Contains("Evritra ")) list1[i] = list1[i].Replace("Evritra", "Evritra ");
-                        else if (list1[i].Contains("ZX") && !list1[i].Contains("ZX ")) list1[i] = list1[i].Replace("ZX", "ZX ");
-                        else if (list1[i].Contains("wellarel") && !list1[i].Contains("wellarel ")) list1[i] = list1[i].Replace("wellarel", "wellarel ");
+                        if (printNames[i].Contains("Evritra") && !printNames[i].Contains("Evritra ")) printNames[i] = printNames[i].Replace("Evritra", "Evritra ");
+                        else if (printNames[i].Contains("ZX") && !printNames[i].Contains("ZX ")) printNames[i] = printNames[i].Replace("ZX", "ZX ");
+                        else if (printNames[i].Contains("wellarel") && !printNames[i].Contains("wellarel ")) printNames[i] = printNames[i].Replace("wellarel", "wellarel ");
 
-                        string detail = list1[i] + ",0," + list2[i].ToUpper() + ",";
+                        string detail = printNames[i] + ",0," + printPorts[i].ToUpper() + ",";
                         ltConnectDevices.Add(detail);
                         if (isOutput)
                         {
@@ -723,11 +720,11 @@ namespace InstallWCore
                 }
                 foreach (string str in subPrintReg)
                 {
-                    string regPath2 = "Device Parameters";
+                    string deviceParametersKey = "Device Parameters";
                     string subRegPath = regPath + "\\" + str;
-                    if (isRegeditItemExist(regPath2, subRegPath))
+                    if (isRegeditItemExist(deviceParametersKey, subRegPath))
                     {
-                        subRegPath = subRegPath + "\\" + regPath2;
+                        subRegPath = subRegPath + "\\" + deviceParametersKey;
                         using (RegistryKey portReg = pReg.OpenSubKey(subRegPath))
                         {
                             value = portReg.GetValue("PortName").ToString();
@@ -829,7 +826,7 @@ namespace InstallWCore
             try
             {
                 StringBuilder temp = new StringBuilder(1024);
-                long i = GetPrivateProfileString(Section, Key, "", temp, 1024, iniFilePath);
+                GetPrivateProfileString(Section, Key, "", temp, 1024, iniFilePath);
                 // Only the text after the first comma is returned, trimmed. A value with no comma
                 // gives an empty string, and so does a missing key, because the default value is
                 // empty.
@@ -852,7 +849,7 @@ namespace InstallWCore
             try
             {
                 StringBuilder temp = new StringBuilder(1024);
-                long i = GetPrivateProfileString(Section, Key, "", temp, 1024, iniFilePath);
+                GetPrivateProfileString(Section, Key, "", temp, 1024, iniFilePath);
                 // Unlike ReadIniData, the whole value is returned as a path fragment. A missing
                 // key leaves the buffer empty and yields "", so the caller ends up with the bare
                 // package folder.
@@ -874,18 +871,18 @@ namespace InstallWCore
             try
             { 
                 StreamReader sr = new StreamReader(iniFilename, Encoding.Default);
-                Boolean flag = false;
+                Boolean sectionRead = false;
                 String line;
-                while ((line = sr.ReadLine()) != null && !flag)
+                while ((line = sr.ReadLine()) != null && !sectionRead)
                 {
                     // A section header is matched only at the very start of a line and without
-                    // regard to case, so an indented header is not found. The flag stops the outer
-                    // loop after the first matching section.
-                    if (line.ToString().ToUpper().IndexOf("[" + SectionName.ToUpper() + "]") == 0)
+                    // regard to case, so an indented header is not found. sectionRead stops the
+                    // outer loop after the first matching section.
+                    if (line.ToUpper().IndexOf("[" + SectionName.ToUpper() + "]") == 0)
                     {
                         // Reading stops at the next line that starts with "[", so only entries of
                         // this one section are collected.
-                        while ((line = sr.ReadLine()) != null && line.ToString().IndexOf("[") != 0)
+                        while ((line = sr.ReadLine()) != null && line.IndexOf("[") != 0)
                         {
                             // Lines of 10 characters or fewer, such as blank lines, and comment
                             // lines are skipped. For a longer line only the text after its
@@ -896,7 +893,7 @@ namespace InstallWCore
                                 list.Add(line.Remove(0, line.LastIndexOf(',') + 1).Trim());
                             }
                         }
-                        flag = true;
+                        sectionRead = true;
                     }
                 }
                 sr.Close();
@@ -946,10 +943,10 @@ namespace InstallWCore
             {
                 if (File.Exists(exe))
                 {
-                    Process p_30 = new Process();
-                    p_30.StartInfo.FileName = exe;
-                    p_30.StartInfo.Arguments = winTitle;
-                    p_30.Start();
+                    Process process = new Process();
+                    process.StartInfo.FileName = exe;
+                    process.StartInfo.Arguments = winTitle;
+                    process.Start();
                 }
             }
             catch (Exception e)
@@ -964,9 +961,9 @@ namespace InstallWCore
             {
                 if (File.Exists(exe))
                 {
-                    Process p_30 = new Process();
-                    p_30.StartInfo.FileName = exe;
-                    p_30.Start();
+                    Process process = new Process();
+                    process.StartInfo.FileName = exe;
+                    process.Start();
                 }
             }
             catch (Exception e) { writeLog(e.ToString()); }
@@ -1052,7 +1049,7 @@ namespace InstallWCore
                 // One log file is kept per day, named yyyy-MM-dd.log and opened for appending.
                 // FileShare.Read lets readers open it while it is being written. Any failure is
                 // swallowed so logging never breaks the caller.
-                FileStream f1 = new FileStream(Config.logFolder + "\\" + DateTime.Now.ToString("yyyy-MM-dd") + ".log", FileMode.Append, FileAccess.Write, FileShare.Read); ;
+                FileStream f1 = new FileStream(Config.logFolder + "\\" + DateTime.Now.ToString("yyyy-MM-dd") + ".log", FileMode.Append, FileAccess.Write, FileShare.Read);
 
                 //把字符串转成字节数组 
                 byte[] bs = Encoding.UTF8.GetBytes(DateTime.Now.ToString("HH mm ss: ") + content + "\r\n");
