@@ -14,7 +14,7 @@ namespace InstallWCore
 
         public static readonly string systemRoot = Environment.ExpandEnvironmentVariables("%SystemRoot%");
         public static readonly string driverStoreFileRepository = Path.Combine(systemRoot, @"system32\DriverStore\FileRepository");
-        public static string winFolder = Path.GetFullPath(Environment.GetFolderPath(Environment.SpecialFolder.System).ToString() + @"\..");
+        public static string winFolder = Path.GetFullPath(Environment.GetFolderPath(Environment.SpecialFolder.System) + @"\..");
         public static string oemPath = winFolder + "\\INF\\";
         public static string localPath = (System.IO.Directory.GetCurrentDirectory() + "\\");
         public string printSearchName = Config.printSearchName;
@@ -61,15 +61,15 @@ namespace InstallWCore
                 {
                     // Win32_PrintJob names take the form "printer, job id", so the part before the
                     // first comma is the printer name, e.g. "P1, 12" gives "P1".
-                    string a = Job.Properties["Name"].Value.ToString();
+                    string jobName = Job.Properties["Name"].Value.ToString();
 
-                    if (!string.IsNullOrEmpty(a))  //判断字符串是否为空，为空是返回ture
+                    if (!string.IsNullOrEmpty(jobName))  //判断字符串是否为空，为空是返回ture
                     {
-                        string[] Infa = a.Split(',');
-                        if (!string.IsNullOrEmpty(Infa[0]))
+                        string[] jobNames = jobName.Split(',');
+                        if (!string.IsNullOrEmpty(jobNames[0]))
                         {
                             // The printer name must match exactly, including case.
-                            if (Infa[0] == printerName)
+                            if (jobNames[0] == printerName)
                                 Job.Delete();
                         }
                     }
@@ -90,13 +90,12 @@ namespace InstallWCore
             {
                 if (Directory.Exists(oemPath))//判断文件夹是否存在
                 {
-                    //1、oem hash查找
+                    //oem hash查找
                     DirectoryInfo folder = new DirectoryInfo(oemPath);
                     // This start value is replaced by the first match's write time, so it only
                     // matters before any file matches.
                     DateTime dtFirst = DateTime.Now;
-                    string searchPre = "oem*.inf";
-                    foreach (FileInfo file in folder.GetFiles(searchPre))
+                    foreach (FileInfo file in folder.GetFiles("oem*.inf"))
                     {
                         string fileToRead = oemPath + file.ToString();
                         if (File.Exists(fileToRead))
@@ -165,27 +164,27 @@ namespace InstallWCore
                 bool bPrintFind = false;
                 if (Directory.Exists(driverStoreFileRepository))//判断文件夹是否存在
                 {
-                    //2、FileRepository HASH查找
+                    //FileRepository HASH查找
                     DirectoryInfo folder = new DirectoryInfo(driverStoreFileRepository);
                     DateTime dtFirst = DateTime.Now;
-                    foreach (DirectoryInfo file in folder.GetDirectories())//HASH路径枚举
+                    foreach (DirectoryInfo subDir in folder.GetDirectories())//HASH路径枚举
                     {
                         // Each subfolder of FileRepository is one stored package; a package counts
                         // only if it holds an inf with exactly the configured print file name.
-                        string inf_fullpath = file.FullName + "\\" + Config.printSearchName;
+                        string inf_fullpath = subDir.FullName + "\\" + Config.printSearchName;
                         if (File.Exists(inf_fullpath))
                         {
                             FileInfo tinf = new FileInfo(inf_fullpath);
                             if (!bPrintFind)
                             {
-                                printFileRepositoryInfName = file.Name;
+                                printFileRepositoryInfName = subDir.Name;
                                 dtFirst = tinf.LastWriteTime;
                                 bPrintFind = true;
                                 External.writeLog("getRepositoryInfo-find print: " + printFileRepositoryInfName);
                             }
                             else if (DateTime.Compare(tinf.LastWriteTime, dtFirst) > 0)
                             {
-                                printFileRepositoryInfName = file.Name;
+                                printFileRepositoryInfName = subDir.Name;
                                 dtFirst = tinf.LastWriteTime;
                                 External.writeLog("getRepositoryInfo-find print(update): " + printFileRepositoryInfName);
                             }
@@ -211,8 +210,7 @@ namespace InstallWCore
                 if (Directory.Exists(localPath))//判断文件夹是否存在
                 {
                     DirectoryInfo folder = new DirectoryInfo(localPath);
-                    string searchPre = "*.inf";
-                    foreach (FileInfo file in folder.GetFiles(searchPre))
+                    foreach (FileInfo file in folder.GetFiles("*.inf"))
                     {
                         string fileToRead = localPath + file.ToString();
                         if (File.Exists(fileToRead))
@@ -299,10 +297,10 @@ namespace InstallWCore
         public bool CheckInstalledPrint(string printName)
         {
             // This refreshes the printer list on every call.
-            List<string> sr = GetPrintList();
-            if (sr.Count > 0)
+            List<string> ltAllPrint = GetPrintList();
+            if (ltAllPrint.Count > 0)
             {
-                foreach (string s in sr)
+                foreach (string s in ltAllPrint)
                 {
                     // Printer names are compared without regard to case.
                     if (s.ToUpper() == printName.ToUpper())
@@ -322,16 +320,15 @@ namespace InstallWCore
                 GetPrintList();
                 // This uses the driver list GetPrintList has just filled, not its return value,
                 // which holds printer names.
-                List<string> printDriver = ltCurrentDriver;
-                if (printDriver.Count > 0)
+                if (ltCurrentDriver.Count > 0)
                 {
-                    foreach (string s in printDriver)
+                    foreach (string s in ltCurrentDriver)
                     {
-                        foreach (string str1 in printDriverList)
+                        foreach (string d in printDriverList)
                         {
                             // Any one installed driver matching any listed name, ignoring case, is
                             // enough.
-                            if (s.ToUpper() == str1.ToUpper())
+                            if (s.ToUpper() == d.ToUpper())
                             {
                                 return true;
                             }
